@@ -2507,7 +2507,7 @@ namespace AutoRunCard
         }
 
         //获取蒲慧PPID
-        public string get_altavelPPID(string strSubLine, int isite, string strWO, out string strCust_PN, out string strDate, out string strFix1)
+        public string get_puhiPPID(string strSubLine, int isite, string strWO, out string strCust_PN, out string strDate, out string strFix1)
         {
             string strResult = "";
             string strPN = "";
@@ -3250,7 +3250,7 @@ namespace AutoRunCard
         }
 
 
-        public string get_SolvimexPjbPPID(string strSubLine, int isite, string strWO, out string strDate)
+        public string get_ToshibaPjbPPID(string strSubLine, int isite, string strWO, out string strDate)
         {
             string strResult = "";
             string strPN = "";
@@ -3722,7 +3722,7 @@ namespace AutoRunCard
             return strResult;
         }
         //Torlato
-        public string get_TorlatoPPID(string strSubLine, int isite, string strWO, out string strDate)
+        public string get_WistronPPID(string strSubLine, int isite, string strWO, out string strDate)
         {
             string strResult = "";
             string strPN = "";
