@@ -118,3 +118,38 @@ CREATE TABLE AUTO_COLLECTION_TXT (
   seg91 VARCHAR2(100), seg92 VARCHAR2(100), seg93 VARCHAR2(100), seg94 VARCHAR2(100), seg95 VARCHAR2(100), seg96 VARCHAR2(100),
   seg97 VARCHAR2(100), seg98 VARCHAR2(100), seg99 VARCHAR2(100), seg100 VARCHAR2(100), seg101 VARCHAR2(100), seg102 VARCHAR2(100)
 );
+
+CREATE TABLE WIP_WO (
+  wo_no VARCHAR2(50),
+  part_no VARCHAR2(50),
+  org_id NUMBER,
+  wo_key NUMBER,
+  create_date DATE DEFAULT SYSDATE
+);
+
+CREATE TABLE INV_PPIDPRINTINFO (
+  part_no VARCHAR2(50),
+  org_id NUMBER,
+  fixcode3_app VARCHAR2(20),
+  fixcode4_app VARCHAR2(20),
+  ver_app VARCHAR2(20),
+  country_code VARCHAR2(20),
+  pn VARCHAR2(20),
+  mfg_code VARCHAR2(20),
+  battery_code VARCHAR2(20),
+  version_code VARCHAR2(20)
+);
+
+CREATE TABLE BARCODE_WO_INFO_API (
+  wo_no VARCHAR2(50),
+  pn VARCHAR2(50),
+  begin_range VARCHAR2(100),
+  end_range VARCHAR2(100),
+  user_name VARCHAR2(50),
+  create_time DATE,
+  qty NUMBER,
+  end_decimal NUMBER,
+  segment01 VARCHAR2(50),
+  segment02 VARCHAR2(50),
+  flag1 VARCHAR2(1)
+);
