@@ -153,3 +153,77 @@ CREATE TABLE BARCODE_WO_INFO_API (
   segment02 VARCHAR2(50),
   flag1 VARCHAR2(1)
 );
+
+CREATE TABLE SFCS_HOLD_DETAIL (
+  sn VARCHAR2(100),
+  locked VARCHAR2(1)
+);
+
+CREATE TABLE PENMA_CELLSN (
+  org_id NUMBER,
+  cellsn VARCHAR2(100)
+);
+
+CREATE TABLE CELL_SORT_INFO_BY_CUSTOMER (
+  org_id NUMBER,
+  cell_sn VARCHAR2(100),
+  sec_location VARCHAR2(50)
+);
+
+CREATE TABLE SH_ROUTE (
+  route_key NUMBER,
+  current_route NUMBER,
+  order_no NUMBER
+);
+
+CREATE TABLE SYS_PARAMETERS (
+  lookup_type VARCHAR2(50),
+  lookup_code VARCHAR2(50),
+  description VARCHAR2(200),
+  enabled VARCHAR2(1)
+);
+
+CREATE TABLE WIP_RUNCARD (
+  sn VARCHAR2(100),
+  wip_route NUMBER,
+  current_site NUMBER,
+  status VARCHAR2(50)
+);
+
+CREATE TABLE GM1_SN_TEMP (
+  sn VARCHAR2(100)
+);
+
+CREATE TABLE SMT_TEMP (
+  sn2d VARCHAR2(100),
+  result NUMBER,
+  create_time DATE
+);
+
+CREATE TABLE SFCS_2DLINK (
+  org_id NUMBER,
+  pcbasn VARCHAR2(100)
+);
+
+CREATE TABLE SFCS_2DLINK_TEMP (
+  org_id NUMBER,
+  pcbasn VARCHAR2(100)
+);
+
+CREATE TABLE SMT_PARTNOINFO (
+  org_id NUMBER,
+  sn2d VARCHAR2(100),
+  result NUMBER,
+  part_no VARCHAR2(50),
+  create_time DATE,
+  user_id NUMBER
+);
+
+CREATE TABLE SMT_PARTNOINFO_TEMP (
+  org_id NUMBER,
+  sn2d VARCHAR2(100),
+  result NUMBER,
+  part_no VARCHAR2(50),
+  create_time DATE,
+  user_id NUMBER
+);

@@ -293,11 +293,14 @@ namespace System.Data.OracleClient
         {
         }
 
-        // Records that stay readable after the reader is gone; the enumeration can be reset, as
-        // Mono's BindingSource does after reading the first record.
+        // The records, as a reader's enumeration gives them, stay readable after the reader is gone;
+        // the enumeration can be reset, as Mono's BindingSource does after reading the first record.
         public IEnumerator GetEnumerator()
         {
-            return table.DefaultView.GetEnumerator();
+            ArrayList records = new ArrayList();
+            foreach (object record in table.CreateDataReader())
+                records.Add(record);
+            return records.GetEnumerator();
         }
 
         private object Value(int i)
