@@ -5092,6 +5092,7 @@ namespace AutoRunCard
             }
             finally
             {
+                cmdMain.CommandType = CommandType.Text;
                 if (conMain.State == System.Data.ConnectionState.Open)
                 {
                     conMain.Close();
@@ -5141,6 +5142,7 @@ namespace AutoRunCard
             }
             finally
             {
+                cmdMain.CommandType = CommandType.Text;
                 if (conMain.State == System.Data.ConnectionState.Open)
                 {
                     conMain.Close();
