@@ -217,3 +217,87 @@ CREATE TABLE SMT_PARTNOINFO (
 );
 
 CREATE TABLE SMT_PARTNOINFO_TEMP AS SELECT * FROM SMT_PARTNOINFO WHERE 1 = 0;
+
+CREATE TABLE BARCODE_WO_INFO (
+  wo_no VARCHAR2(50),
+  pn VARCHAR2(50),
+  begin_range VARCHAR2(100),
+  end_range VARCHAR2(100),
+  user_name VARCHAR2(50),
+  create_time DATE,
+  qty NUMBER,
+  end_decimal NUMBER,
+  end_decimal2 NUMBER,
+  segment01 VARCHAR2(50),
+  flag1 VARCHAR2(1)
+);
+
+CREATE TABLE BARCODE_DETAILS (
+  sn VARCHAR2(100),
+  wo_no VARCHAR2(50),
+  pn VARCHAR2(50)
+);
+
+CREATE TABLE AUTO_COLLECTION_TXT_HISTORY AS SELECT * FROM AUTO_COLLECTION_TXT WHERE 1 = 0;
+
+CREATE SEQUENCE WIP_RUNCARD_RANGER_SEQUENCE;
+
+CREATE TABLE SFCS_1DPRINTER_LOG (
+  org_id NUMBER,
+  sn VARCHAR2(100),
+  create_time DATE,
+  writeflag NUMBER,
+  sn2d VARCHAR2(100),
+  wo_no VARCHAR2(50)
+);
+
+CREATE TABLE WIP_RUNCARD_RANGER (
+  org_id NUMBER,
+  ranger_key NUMBER,
+  wo_key NUMBER,
+  sn_begin VARCHAR2(100),
+  sn_end VARCHAR2(100),
+  ranger NUMBER
+);
+
+-- The stop flag of a kitting line at a site: AUTO_STOP_LINE_P answers STOP while it is 'Y'.
+CREATE TABLE AUTO_STOP_LINE (
+  subline VARCHAR2(50),
+  site_name VARCHAR2(50),
+  stop_flag VARCHAR2(1)
+);
+
+-- The B-grade serials that have passed once: Insertsn answers OK for a first pass, NG for a repeat.
+CREATE TABLE B_SN_TEMP (
+  sn VARCHAR2(100)
+);
+
+DELIMITER //
+CREATE PROCEDURE AUTO_STOP_LINE_P(P_LINE IN VARCHAR2, P_SITE IN VARCHAR2, P_RESULT OUT VARCHAR2)
+AS
+  flagged NUMBER;
+BEGIN
+  SELECT COUNT(*) INTO flagged FROM AUTO_STOP_LINE
+   WHERE subline = P_LINE AND site_name = P_SITE AND stop_flag = 'Y';
+  IF flagged > 0 THEN
+    P_RESULT := 'STOP';
+  ELSE
+    P_RESULT := 'RUN';
+  END IF;
+END;
+//
+
+CREATE PROCEDURE Insertsn(sntmp IN VARCHAR2, status OUT VARCHAR2)
+AS
+  passed NUMBER;
+BEGIN
+  SELECT COUNT(*) INTO passed FROM B_SN_TEMP WHERE sn = sntmp;
+  IF passed = 0 THEN
+    INSERT INTO B_SN_TEMP (sn) VALUES (sntmp);
+    status := 'OK';
+  ELSE
+    status := 'NG';
+  END IF;
+END;
+//
+DELIMITER ;
