@@ -301,3 +301,14 @@ BEGIN
 END;
 //
 DELIMITER ;
+
+CREATE TABLE SFCS_PROGRAM_PCWORKINFO (
+  org_id NUMBER,
+  subline VARCHAR2(50),
+  sitename VARCHAR2(50),
+  workid VARCHAR2(50),
+  computername VARCHAR2(100),
+  localip VARCHAR2(500),
+  macaddress VARCHAR2(50),
+  logintime DATE
+);
