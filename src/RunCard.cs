@@ -3889,10 +3889,9 @@ namespace AutoRunCard
                         strWeekDay = rdr.GetString(rdr.GetOrdinal("weekday"));
                         strResult = "True";
                     }
-                    // The check is for 12 characters even though the message text says 10.
                     if (strCust_PN.Trim().Length != 12)
                     {
-                        strResult = "客戶料號長度錯誤:strCust_PN.Trim(),應該為10位";
+                        strResult = "客戶料號長度錯誤:" + strCust_PN.Trim() + ",應該為12位";
                         return strResult;
                     }
                     // strDate is YYYY/MM/DD, so index 3 is the last year digit.

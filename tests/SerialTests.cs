@@ -122,10 +122,12 @@ namespace AutoRunCard.Tests
         public void WistronPPIDCountsInHex()
         {
             Order("WO-WIS", "WIS1", "CUST00000012", "R1", "", "", "");
+            Order("WO-WIS-BAD", "WIS2", "CUST000010", "R1", "", "", "");
             RunCard card = new RunCard();
             string date;
             Assert.Equal("CUST00000012" + Year + Week + "B0001VKR1", card.get_WistronPPID("PACK-L1", 201, "WO-WIS", out date));
             Assert.Equal("CUST00000012" + Year + Week + "B0002VKR1", card.get_WistronPPID("PACK-L1", 201, "WO-WIS", out date));
+            Assert.Equal("Fail:客戶料號長度錯誤:CUST000010,應該為12位", card.get_WistronPPID("PACK-L1", 201, "WO-WIS-BAD", out date));
         }
 
         [Fact]
