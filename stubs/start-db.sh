@@ -13,7 +13,13 @@ if [ -n "$missing" ]; then
   apt-get update
   DEBIAN_FRONTEND=noninteractive apt-get install -y $missing
 fi
+# Strict, as Oracle refuses a value that does not fit its column.
 mode="ORACLE,STRICT_ALL_TABLES"
+# RunCard's SQL mixes the case of table names: a server without lower_case_table_names=1 is
+# stopped and started again with it.
+if mariadb-admin ping --silent >/dev/null 2>&1 && [ "$(mariadb -N -e 'SELECT @@lower_case_table_names')" != 1 ]; then
+  mariadb-admin shutdown
+fi
 if ! mariadb-admin ping --silent >/dev/null 2>&1; then
   mkdir -p /run/mysqld && chown mysql:mysql /run/mysqld
   nohup mariadbd --user=mysql --bind-address=127.0.0.1 --port=3306 --sql-mode="$mode" \
@@ -22,10 +28,6 @@ if ! mariadb-admin ping --silent >/dev/null 2>&1; then
     mariadb-admin ping --silent >/dev/null 2>&1 && break
     sleep 1
   done
-fi
-if [ "$(mariadb -N -e 'SELECT @@lower_case_table_names')" != 1 ]; then
-  echo "the running MariaDB must have lower_case_table_names=1, as RunCard's SQL mixes the case of names" >&2
-  exit 1
 fi
 mariadb -e "SET GLOBAL sql_mode = '$mode';
   DROP DATABASE IF EXISTS ezshopfloor;
