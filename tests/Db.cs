@@ -50,8 +50,8 @@ namespace AutoRunCard.Tests
         /// </summary>
         public static void Station(string line, int wsId, string siteName, int route, string routeCode)
         {
-            Execute("INSERT INTO JJ_PROGRAM_VERSIONCONTROL (program_name, version, description) VALUES ('AutoRunCard', '2014111701', NULL)");
-            Execute("INSERT INTO JJ_PROGRAM_VERSIONCONTROL (program_name, version, description) VALUES ('AutoApi', '2014111701', :p0)", line + "," + wsId);
+            Execute("INSERT INTO JJ_PROGRAM_VERSIONCONTROL (program_name, version) VALUES (:p0, :p1)", "AutoRunCard", "2014111701");
+            Execute("INSERT INTO JJ_PROGRAM_VERSIONCONTROL (program_name, version, description) VALUES (:p0, :p1, :p2)", "AutoApi", "2014111701", line + "," + wsId);
             Execute("INSERT INTO SH_SITE_VIEW (ws_id, site_name, subline_name, iroute_code, route_code) VALUES (:p0, :p1, :p2, :p3, :p4)", wsId, siteName, line, route, routeCode);
         }
 

@@ -12,10 +12,10 @@ namespace AutoRunCard.Tests
         {
             Db.Station("KIT-L1", 401, "N-KIT-01", 21, "KIT");
             Db.Station("KIT-L2", 402, "N-KIT-02", 21, "KIT");
-            Db.Execute("INSERT INTO JJ_PROGRAM_VERSIONCONTROL (program_name, version, description) VALUES ('AutoApi', '2014111701', :p0)", "KIT-L1,N-KIT-01");
-            Db.Execute("INSERT INTO JJ_PROGRAM_VERSIONCONTROL (program_name, version, description) VALUES ('AutoApi', '2014111701', :p0)", "KIT-L2,N-KIT-02");
-            Db.Execute("INSERT INTO AUTO_STOP_LINE (subline, site_name, stop_flag) VALUES (:p0, :p1, 'Y')", "KIT-L1", "N-KIT-01");
-            Db.Execute("INSERT INTO SFCS_HOLD_DETAIL (sn, locked) VALUES (:p0, 'Y')", "KITH0001");
+            Db.Execute("INSERT INTO JJ_PROGRAM_VERSIONCONTROL (program_name, version, description) VALUES (:p0, :p1, :p2)", "AutoApi", "2014111701", "KIT-L1,N-KIT-01");
+            Db.Execute("INSERT INTO JJ_PROGRAM_VERSIONCONTROL (program_name, version, description) VALUES (:p0, :p1, :p2)", "AutoApi", "2014111701", "KIT-L2,N-KIT-02");
+            Db.Execute("INSERT INTO AUTO_STOP_LINE (subline, site_name, stop_flag) VALUES (:p0, :p1, :p2)", "KIT-L1", "N-KIT-01", "Y");
+            Db.Execute("INSERT INTO SFCS_HOLD_DETAIL (sn, locked) VALUES (:p0, :p1)", "KITH0001", "Y");
         }
 
         [Fact]
@@ -45,7 +45,7 @@ namespace AutoRunCard.Tests
         [Fact]
         public void LabelPrinterSerialsCountPerWorkOrder()
         {
-            Db.Execute("INSERT INTO WIP_WO (wo_no, part_no, org_id, wo_key) VALUES (:p0, :p1, 51, :p2)", "WO-PRT", "PN-PRT-12345", 88);
+            Db.Execute("INSERT INTO WIP_WO (wo_no, part_no, org_id, wo_key) VALUES (:p0, :p1, :p2, :p3)", "WO-PRT", "PN-PRT-12345", 51, 88);
             RunCard card = new RunCard();
             DateTime today = DateTime.Today;
             const string Table = "123456789BCDFGHJKLMNPQRSTUVWXYZ";
@@ -59,7 +59,7 @@ namespace AutoRunCard.Tests
             Assert.True(card.Get_PrintBarCode("N-KIT-01", "KIT-L1", "WO-PRT", "ABCDE99999", "OB", "L4", 0, out sn, out message), message);
             Assert.Equal(prefix + "002", sn);
 
-            Db.Execute("INSERT INTO SFCS_1DPRINTER_LOG (org_id, sn) VALUES (51, :p0)", prefix + "003");
+            Db.Execute("INSERT INTO SFCS_1DPRINTER_LOG (org_id, sn) VALUES (:p0, :p1)", 51, prefix + "003");
             Assert.False(card.Get_PrintBarCode("N-KIT-01", "KIT-L1", "WO-PRT", "ABCDE99999", "OB", "L4", 0, out sn, out message));
             Assert.Equal("系統已存在此SN:" + prefix + "003", message);
             Assert.False(card.Get_PrintBarCode("N-KIT-01", "KIT-L1", "WO-NONE", "ABCDE99999", "OB", "L4", 0, out sn, out message));

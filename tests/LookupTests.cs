@@ -72,8 +72,8 @@ namespace AutoRunCard.Tests
         [Fact]
         public void SecondSortingResultOfACell()
         {
-            Db.Execute("INSERT INTO CELL_SORT_INFO_BY_CUSTOMER (org_id, cell_sn, sec_location) VALUES (51, :p0, :p1)", "CELLS001", "PASS");
-            Db.Execute("INSERT INTO CELL_SORT_INFO_BY_CUSTOMER (org_id, cell_sn, sec_location) VALUES (51, :p0, :p1)", "CELLS002", "NG");
+            Db.Execute("INSERT INTO CELL_SORT_INFO_BY_CUSTOMER (org_id, cell_sn, sec_location) VALUES (:p0, :p1, :p2)", 51, "CELLS001", "PASS");
+            Db.Execute("INSERT INTO CELL_SORT_INFO_BY_CUSTOMER (org_id, cell_sn, sec_location) VALUES (:p0, :p1, :p2)", 51, "CELLS002", "NG");
             RunCard card = new RunCard();
             bool sorted;
             string message;
@@ -89,9 +89,9 @@ namespace AutoRunCard.Tests
         public void RoutePathOfAPartIsInOrder()
         {
             Db.Execute("INSERT INTO INV_PN (part_no, route_key) VALUES (:p0, :p1)", "LKROUTE", 77);
-            Db.Execute("INSERT INTO SH_ROUTE (route_key, current_route, order_no) VALUES (77, :p0, :p1)", 30, 3);
-            Db.Execute("INSERT INTO SH_ROUTE (route_key, current_route, order_no) VALUES (77, :p0, :p1)", 10, 1);
-            Db.Execute("INSERT INTO SH_ROUTE (route_key, current_route, order_no) VALUES (77, :p0, :p1)", 20, 2);
+            Db.Execute("INSERT INTO SH_ROUTE (route_key, current_route, order_no) VALUES (:p0, :p1, :p2)", 77, 30, 3);
+            Db.Execute("INSERT INTO SH_ROUTE (route_key, current_route, order_no) VALUES (:p0, :p1, :p2)", 77, 10, 1);
+            Db.Execute("INSERT INTO SH_ROUTE (route_key, current_route, order_no) VALUES (:p0, :p1, :p2)", 77, 20, 2);
             List<int> routes;
             string message;
             Assert.True(new RunCard().getRoutePathByPartNo("LKROUTE", out routes, out message), message);
@@ -101,9 +101,9 @@ namespace AutoRunCard.Tests
         [Fact]
         public void SerialStatusDataAndTooManyMatches()
         {
-            Db.Execute("INSERT INTO SYS_PARAMETERS (lookup_type, lookup_code, description, enabled) VALUES ('R_STATUS', :p0, :p1, 'Y')", "1", "PASS");
+            Db.Execute("INSERT INTO SYS_PARAMETERS (lookup_type, lookup_code, description, enabled) VALUES (:p0, :p1, :p2, :p3)", "R_STATUS", "1", "PASS", "Y");
             Db.Execute("INSERT INTO WIP_RUNCARD (sn, wip_route, current_site, status) VALUES (:p0, :p1, :p2, :p3)", "LKS00001", 40, 301, "1");
-            Db.Execute("INSERT INTO WIP_RUNCARD (sn, wip_route, current_site, status) SELECT :p0 || seq, 40, 302, '1' FROM seq_1_to_500", "LKBULK");
+            Db.Execute("INSERT INTO WIP_RUNCARD (sn, wip_route, current_site, status) SELECT :p0 || seq, :p1, :p2, :p3 FROM seq_1_to_500", "LKBULK", 40, 302, "1");
             RunCard card = new RunCard();
             string[,] data;
             string message;
@@ -167,7 +167,7 @@ namespace AutoRunCard.Tests
             foreach (string table in new[] { "SFCS_2DLINK", "SFCS_2DLINK_TEMP" })
                 Assert.Equal(1, Db.Query("SELECT 1 FROM " + table + " WHERE pcbasn = :p0", "PCBL0001").Rows.Count);
             foreach (string table in new[] { "SMT_PARTNOINFO", "SMT_PARTNOINFO_TEMP" })
-                Assert.Equal(1, Db.Query("SELECT 1 FROM " + table + " WHERE sn2d = :p0 AND result = 1", "PCBL0001").Rows.Count);
+                Assert.Equal(1, Db.Query("SELECT 1 FROM " + table + " WHERE sn2d = :p0 AND result = :p1", "PCBL0001", 1).Rows.Count);
 
             // A result that is no number fails the third insert, after the first two went in.
             Assert.False(card.InsertSfcs2DLink("PCBL0002", "PASS", "LKP", out message));
@@ -184,8 +184,8 @@ namespace AutoRunCard.Tests
         [Fact]
         public void StationDataAndErrorCodesBindToGrids()
         {
-            Db.Execute("INSERT INTO SYS_LOOKUP_TABLE (code, description, enabled) VALUES (:p0, :p1, 'Y')", "LKE1", "short circuit");
-            Db.Execute("INSERT INTO SYS_LOOKUP_TABLE (code, description, enabled) VALUES (:p0, :p1, 'N')", "LKE2", "retired");
+            Db.Execute("INSERT INTO SYS_LOOKUP_TABLE (code, description, enabled) VALUES (:p0, :p1, :p2)", "LKE1", "short circuit", "Y");
+            Db.Execute("INSERT INTO SYS_LOOKUP_TABLE (code, description, enabled) VALUES (:p0, :p1, :p2)", "LKE2", "retired", "N");
             RunCard card = new RunCard();
             Assert.Contains("N-LK-PACK", Column(card.GetData(), "SITE_NAME"));
             Assert.Equal(new[] { "N-LK-FT" }, Column(card.GetData("N-LK-F"), "SITE_NAME"));

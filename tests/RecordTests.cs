@@ -14,11 +14,11 @@ namespace AutoRunCard.Tests
         static RecordTests()
         {
             Db.Station("FT-L1", 101, "N-P1-FT", 5, "FT");
-            Db.Execute("INSERT INTO ACTIVEX_AUTO_SNLENGTH (sn_name, sn_length) VALUES ('PACK', 10)");
-            Db.Execute("INSERT INTO INV_PN (part_no) VALUES ('P1')");
-            Db.Execute("INSERT INTO ACTIVEX_AUTOMATION_DD (dd_key, part_no, columnorder, columnname, ucl, lcl) VALUES (1, 'P1', 1, 'VOLT', 4.3, 4.1)");
-            Db.Execute("INSERT INTO ACTIVEX_AUTOMATION_DD (dd_key, part_no, columnorder, columnname, ucl, lcl) VALUES (2, 'P1', 2, 'IR', 30, 10)");
-            Db.Execute("INSERT INTO SYS_LOOKUP_TABLE (code, description, enabled) VALUES ('E01', 'low voltage', 'Y')");
+            Db.Execute("INSERT INTO ACTIVEX_AUTO_SNLENGTH (sn_name, sn_length) VALUES (:p0, :p1)", "PACK", 10);
+            Db.Execute("INSERT INTO INV_PN (part_no) VALUES (:p0)", "P1");
+            Db.Execute("INSERT INTO ACTIVEX_AUTOMATION_DD (dd_key, part_no, columnorder, columnname, ucl, lcl) VALUES (:p0, :p1, :p2, :p3, :p4, :p5)", 1, "P1", 1, "VOLT", 4.3, 4.1);
+            Db.Execute("INSERT INTO ACTIVEX_AUTOMATION_DD (dd_key, part_no, columnorder, columnname, ucl, lcl) VALUES (:p0, :p1, :p2, :p3, :p4, :p5)", 2, "P1", 2, "IR", 30, 10);
+            Db.Execute("INSERT INTO SYS_LOOKUP_TABLE (code, description, enabled) VALUES (:p0, :p1, :p2)", "E01", "low voltage", "Y");
         }
 
         private static bool Save(RunCard card, string sn, bool pass, string errors, string volt, out string message)
@@ -72,7 +72,7 @@ namespace AutoRunCard.Tests
             Assert.Equal(0, Db.Query("SELECT 1 FROM ACTIVEX_AUTO_ERRORDETAILS WHERE sn = :p0", "PK00000003").Rows.Count);
 
             Assert.True(Save(card, "PK00000003", false, "E01", "4.2", out message), message);
-            Assert.Equal(1, Db.Query("SELECT 1 FROM ACTIVEX_AUTO_ERRORDETAILS WHERE sn = :p0 AND errorcode = 'E01'", "PK00000003").Rows.Count);
+            Assert.Equal(1, Db.Query("SELECT 1 FROM ACTIVEX_AUTO_ERRORDETAILS WHERE sn = :p0 AND errorcode = :p1", "PK00000003", "E01").Rows.Count);
             Assert.Equal("NG", Db.Query("SELECT seg05 FROM AUTO_COLLECTION_TXT WHERE seg08 = :p0", "PK00000003").Rows[0][0]);
         }
 
@@ -108,7 +108,7 @@ namespace AutoRunCard.Tests
             DateTime time = new DateTime(2026, 3, 4, 5, 6, 7);
             Assert.True(new RunCard().Data_Collection_Auto("DC-L1", "ST1", time, "", "L", "OK", "CAR1", "CELL1", "SMP1", "N", "V9", Values(40), out message), message);
 
-            DataTable row = Db.Query("SELECT * FROM AUTO_COLLECTION_TXT WHERE seg06 = 'CAR1'");
+            DataTable row = Db.Query("SELECT * FROM AUTO_COLLECTION_TXT WHERE seg06 = :p0", "CAR1");
             Assert.Equal(1, row.Rows.Count);
             DataRow r = row.Rows[0];
             Assert.Equal(time, r["test_time"]);
@@ -134,17 +134,17 @@ namespace AutoRunCard.Tests
             Assert.True(card.SaveTestLog("CART-1", "ST2", "PRJ", "PC1", "CH1", "PROG", "FILE", time, "OUT2", "", "", "CELL3", "CAR3", false, "E9", Values(1), out message), message);
             Assert.True(card.SaveTestLog("CART-2", "ST2", "PRJ", "PC1", "CH1", "PROG", "FILE", time, "OUT3", "", "", "CELL4", "CAR4", true, "", Values(1), out message), message);
 
-            DataRow first = Db.Query("SELECT * FROM AUTO_COLLECTION_TXT WHERE seg08 = 'OUT1'").Rows[0];
+            DataRow first = Db.Query("SELECT * FROM AUTO_COLLECTION_TXT WHERE seg08 = :p0", "OUT1").Rows[0];
             Assert.Equal("PRJ", first["segment01"]);
             Assert.Equal("OK", first["seg05"]);
             Assert.Equal("INT1", first["seg37"]);
             Assert.Equal("PCBA1", first["seg46"]);
             Assert.Equal("v36", first["seg48"]);
             Assert.Equal("2014111701,PC1,PROG", first["seg10"]);
-            DataRow second = Db.Query("SELECT * FROM AUTO_COLLECTION_TXT WHERE seg08 = 'OUT2'").Rows[0];
+            DataRow second = Db.Query("SELECT * FROM AUTO_COLLECTION_TXT WHERE seg08 = :p0", "OUT2").Rows[0];
             Assert.Equal("NG", second["seg05"]);
             Assert.Equal(first["login_id"], second["login_id"]);
-            DataRow other = Db.Query("SELECT * FROM AUTO_COLLECTION_TXT WHERE seg08 = 'OUT3'").Rows[0];
+            DataRow other = Db.Query("SELECT * FROM AUTO_COLLECTION_TXT WHERE seg08 = :p0", "OUT3").Rows[0];
             Assert.NotEqual(first["login_id"], other["login_id"]);
         }
     }

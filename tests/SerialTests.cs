@@ -19,9 +19,9 @@ namespace AutoRunCard.Tests
 
         private static void Order(string wo, string part, string cust_pn, string version, string o1, string o2, string p1)
         {
-            Db.Execute("INSERT INTO WIP_WO (wo_no, part_no, org_id, wo_key) VALUES (:p0, :p1, 51, 1)", wo, part);
-            Db.Execute("INSERT INTO INV_PN (part_no, cell_spec, cust_pn, version, o1, o2, p1) VALUES (:p0, 'ICR18650', :p1, :p2, :p3, :p4, :p5)",
-                part, cust_pn, version, o1, o2, p1);
+            Db.Execute("INSERT INTO WIP_WO (wo_no, part_no, org_id, wo_key) VALUES (:p0, :p1, :p2, :p3)", wo, part, 51, 1);
+            Db.Execute("INSERT INTO INV_PN (part_no, cell_spec, cust_pn, version, o1, o2, p1) VALUES (:p0, :p1, :p2, :p3, :p4, :p5, :p6)",
+                part, "ICR18650", cust_pn, version, o1, o2, p1);
         }
 
         private static string Year
@@ -44,7 +44,7 @@ namespace AutoRunCard.Tests
         public void ApplePPID17CarriesItsCheckCharacterAndCounts()
         {
             Order("WO-APPLE", "APN1", "", "", "", "", "");
-            Db.Execute("INSERT INTO INV_PPIDPRINTINFO (part_no, org_id, fixcode3_app, fixcode4_app, ver_app) VALUES ('APN1', 51, 'F7A', 'XYZ', '01')");
+            Db.Execute("INSERT INTO INV_PPIDPRINTINFO (part_no, org_id, fixcode3_app, fixcode4_app, ver_app) VALUES (:p0, :p1, :p2, :p3, :p4)", "APN1", 51, "F7A", "XYZ", "01");
             RunCard card = new RunCard();
             string day = ((int)DateTime.Today.DayOfWeek + 1).ToString();
 
@@ -63,13 +63,9 @@ namespace AutoRunCard.Tests
                 Assert.Equal(17, code.Length);
                 Assert.Equal(Digits34[(34 - sum % 34) % 34], code[16]);
             }
-        }
 
-        [Fact]
-        public void ApplePPID17ForAnUnknownOrderWritesNothing()
-        {
-            Assert.StartsWith("Fail:", new RunCard().Get_ApplePPID17("PACK-L1", 201, "WO-NONE", "L"));
-            Assert.Equal(0, Db.Query("SELECT 1 FROM BARCODE_WO_INFO_API WHERE wo_no = 'WO-NONE'").Rows.Count);
+            Assert.Equal("Fail:False", card.Get_ApplePPID17("PACK-L1", 201, "WO-NONE", "L"));
+            Assert.Equal(0, Db.Query("SELECT 1 FROM BARCODE_WO_INFO_API WHERE wo_no = :p0", "WO-NONE").Rows.Count);
         }
 
         [Fact]
@@ -133,10 +129,10 @@ namespace AutoRunCard.Tests
         [Fact]
         public void DellPPIDCountsInBase36AndChecksLengths()
         {
-            Db.Execute("INSERT INTO WIP_WO (wo_no, part_no, org_id, wo_key) VALUES ('WO-DELL', 'DELL1', 51, 1)");
-            Db.Execute("INSERT INTO INV_PPIDPRINTINFO (part_no, org_id, country_code, pn, mfg_code, battery_code, version_code) VALUES ('DELL1', 51, 'CN', '0DP123', 'MFG05', 'B', 'A00')");
-            Db.Execute("INSERT INTO WIP_WO (wo_no, part_no, org_id, wo_key) VALUES ('WO-DELL-BAD', 'DELL2', 51, 1)");
-            Db.Execute("INSERT INTO INV_PPIDPRINTINFO (part_no, org_id, country_code, pn, mfg_code, battery_code, version_code) VALUES ('DELL2', 51, 'CN', '0DP12', 'MFG05', 'B', 'A00')");
+            Db.Execute("INSERT INTO WIP_WO (wo_no, part_no, org_id, wo_key) VALUES (:p0, :p1, :p2, :p3)", "WO-DELL", "DELL1", 51, 1);
+            Db.Execute("INSERT INTO INV_PPIDPRINTINFO (part_no, org_id, country_code, pn, mfg_code, battery_code, version_code) VALUES (:p0, :p1, :p2, :p3, :p4, :p5, :p6)", "DELL1", 51, "CN", "0DP123", "MFG05", "B", "A00");
+            Db.Execute("INSERT INTO WIP_WO (wo_no, part_no, org_id, wo_key) VALUES (:p0, :p1, :p2, :p3)", "WO-DELL-BAD", "DELL2", 51, 1);
+            Db.Execute("INSERT INTO INV_PPIDPRINTINFO (part_no, org_id, country_code, pn, mfg_code, battery_code, version_code) VALUES (:p0, :p1, :p2, :p3, :p4, :p5, :p6)", "DELL2", 51, "CN", "0DP12", "MFG05", "B", "A00");
             RunCard card = new RunCard();
             DateTime today = DateTime.Today;
             string prefix = "CN0DP123MFG05" + Year + "123456789ABC"[today.Month - 1] + "123456789ABCDEFGHIJKLMNOPQRSTUV"[today.Day - 1] + "B";
