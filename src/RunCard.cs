@@ -2113,6 +2113,12 @@ namespace AutoRunCard
         private string BARCODE_WO_INFO_insert_API(OracleCommand cmdora, string strwo, string strpn, string strbrange, string strerange, string strname, int iqty, int iend_decimal, string strsegment01)
         {
             string strResult = "False";
+            // Stored under the key GetBeginDecimal_API reads the counter with: a part number as
+            // long as strLength and ending in "A" without its "A".
+            if (strpn.Length == strLength.Length && strpn.Substring(strpn.Length - 1, 1) == "A")
+            {
+                strpn = strpn.Substring(0, strpn.Length - 1);
+            }
             //序列查詢
             try
             {
@@ -2323,7 +2329,6 @@ namespace AutoRunCard
             string segment01 = "";
             string BarCode = "";
             int iend_decimal = 0;
-            string strLineCode = "";
 
             try
             {
@@ -2370,16 +2375,7 @@ namespace AutoRunCard
                 }
                 if (strResult == "True")
                 {
-                    // Part numbers longer than nine characters are stored without their last
-                    // character, matching the trimmed key GetBeginDecimal_API reads for parts
-                    // ending in "A".
-                    if (strPN.Length > 9)
-                    {
-                        strLineCode = strPN.Substring(0, strPN.Length - 1);
-                        strResult = BARCODE_WO_INFO_insert_API(cmdMain, strWO, strLineCode, BarCode, BarCode, "AE", 1, iend_decimal, segment01);
-                    }
-                    else { strResult = BARCODE_WO_INFO_insert_API(cmdMain, strWO, strPN, BarCode, BarCode, "AE", 1, iend_decimal, segment01); }
-
+                    strResult = BARCODE_WO_INFO_insert_API(cmdMain, strWO, strPN, BarCode, BarCode, "AE", 1, iend_decimal, segment01);
                 }
             }
             catch (Exception ex)

@@ -64,6 +64,17 @@ namespace AutoRunCard.Tests
                 Assert.Equal(Digits34[(34 - sum % 34) % 34], code[16]);
             }
 
+            // A ten-character part number ending in "A", and one of eleven characters, count on too.
+            foreach (string part in new[] { "AP6612345A", "AP66123456B" })
+            {
+                Order("WO-" + part, part, "", "", "", "", "");
+                Db.Execute("INSERT INTO INV_PPIDPRINTINFO (part_no, org_id, fixcode3_app, fixcode4_app, ver_app) VALUES (:p0, :p1, :p2, :p3, :p4)", part, 51, "F7A", "XYZ", "01");
+            }
+            Assert.Equal("L001", card.Get_ApplePPID17("PACK-L1", 201, "WO-AP6612345A", "L").Substring(7, 4));
+            Assert.Equal("L002", card.Get_ApplePPID17("PACK-L1", 201, "WO-AP6612345A", "L").Substring(7, 4));
+            Assert.Equal("0001", card.Get_ApplePPID17("PACK-L1", 201, "WO-AP66123456B").Substring(7, 4));
+            Assert.Equal("0002", card.Get_ApplePPID17("PACK-L1", 201, "WO-AP66123456B").Substring(7, 4));
+
             Assert.Equal("Fail:False", card.Get_ApplePPID17("PACK-L1", 201, "WO-NONE", "L"));
             Assert.Equal(0, Db.Query("SELECT 1 FROM BARCODE_WO_INFO_API WHERE wo_no = :p0", "WO-NONE").Rows.Count);
         }
