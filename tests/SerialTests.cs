@@ -43,16 +43,19 @@ namespace AutoRunCard.Tests
         [Fact]
         public void ApplePPID17CarriesItsCheckCharacterAndCounts()
         {
-            Order("WO-APPLE", "APN1", "", "", "", "", "");
-            Db.Execute("INSERT INTO INV_PPIDPRINTINFO (part_no, org_id, fixcode3_app, fixcode4_app, ver_app) VALUES (:p0, :p1, :p2, :p3, :p4)", "APN1", 51, "F7A", "XYZ", "01");
+            foreach (string part in new[] { "APN1", "AP6612345A", "AP66123456B" })
+            {
+                Order("WO-" + part, part, "", "", "", "", "");
+                Db.Execute("INSERT INTO INV_PPIDPRINTINFO (part_no, org_id, fixcode3_app, fixcode4_app, ver_app) VALUES (:p0, :p1, :p2, :p3, :p4)", part, 51, "F7A", "XYZ", "01");
+            }
             RunCard card = new RunCard();
             string day = ((int)DateTime.Today.DayOfWeek + 1).ToString();
 
-            string first = card.Get_ApplePPID17("PACK-L1", 201, "WO-APPLE", "L");
+            string first = card.Get_ApplePPID17("PACK-L1", 201, "WO-APN1", "L");
             Assert.Equal("F7A" + Year + Week + day + "L001XYZ01", first.Substring(0, 16));
-            string next = card.Get_ApplePPID17("PACK-L1", 201, "WO-APPLE", "L");
+            string next = card.Get_ApplePPID17("PACK-L1", 201, "WO-APN1", "L");
             Assert.Equal("F7A" + Year + Week + day + "L002XYZ01", next.Substring(0, 16));
-            string withoutLine = card.Get_ApplePPID17("PACK-L1", 201, "WO-APPLE");
+            string withoutLine = card.Get_ApplePPID17("PACK-L1", 201, "WO-APN1");
             Assert.Equal("F7A" + Year + Week + day + "0001XYZ01", withoutLine.Substring(0, 16));
 
             foreach (string code in new[] { first, next, withoutLine })
@@ -65,11 +68,6 @@ namespace AutoRunCard.Tests
             }
 
             // A ten-character part number ending in "A", and one of eleven characters, count on too.
-            foreach (string part in new[] { "AP6612345A", "AP66123456B" })
-            {
-                Order("WO-" + part, part, "", "", "", "", "");
-                Db.Execute("INSERT INTO INV_PPIDPRINTINFO (part_no, org_id, fixcode3_app, fixcode4_app, ver_app) VALUES (:p0, :p1, :p2, :p3, :p4)", part, 51, "F7A", "XYZ", "01");
-            }
             Assert.Equal("L001", card.Get_ApplePPID17("PACK-L1", 201, "WO-AP6612345A", "L").Substring(7, 4));
             Assert.Equal("L002", card.Get_ApplePPID17("PACK-L1", 201, "WO-AP6612345A", "L").Substring(7, 4));
             Assert.Equal("0001", card.Get_ApplePPID17("PACK-L1", 201, "WO-AP66123456B").Substring(7, 4));
