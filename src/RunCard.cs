@@ -1933,11 +1933,11 @@ namespace AutoRunCard
                     }
                 }
                 // 39304 is 34^3, the first value that no longer fits three base-34 digits; past it
-                // the counter jumps to 1100000, which then encodes longer than three digits so the
-                // length check rejects the code.
+                // the counter jumps to 1336336 (34^4), which encodes longer than four digits so the
+                // length check rejects the code of either width.
                 if (intResult > 39304)
                 {
-                    intResult = 1100000;
+                    intResult = 1336336;
                 }
             }
             else
@@ -1984,7 +1984,7 @@ namespace AutoRunCard
                 }
                 if (intResult > 39304)
                 {
-                    intResult = 1100000;
+                    intResult = 1336336;
                 }
             }
 

@@ -73,6 +73,10 @@ namespace AutoRunCard.Tests
             Assert.Equal("0001", card.Get_ApplePPID17("PACK-L1", 201, "WO-AP66123456B").Substring(7, 4));
             Assert.Equal("0002", card.Get_ApplePPID17("PACK-L1", 201, "WO-AP66123456B").Substring(7, 4));
 
+            // Past the day's last counter the four-digit overload refuses, rather than repeat a serial.
+            Db.Execute("INSERT INTO BARCODE_WO_INFO_API (pn, segment01, end_decimal) VALUES (:p0, :p1, :p2)", "APN1", DateTime.Today.ToString("yyyyMMdd"), 39304);
+            Assert.StartsWith("Fail:條碼長度錯誤", card.Get_ApplePPID17("PACK-L1", 201, "WO-APN1"));
+
             Assert.Equal("Fail:False", card.Get_ApplePPID17("PACK-L1", 201, "WO-NONE", "L"));
             Assert.Equal(0, Db.Query("SELECT 1 FROM BARCODE_WO_INFO_API WHERE wo_no = :p0", "WO-NONE").Rows.Count);
         }
