@@ -5124,16 +5124,9 @@ namespace AutoRunCard
                 cmdMain.ExecuteNonQuery();
                 strresult = param.Value.ToString();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                try
-                {
-                    tranMain.Rollback();
-                }
-                catch (Exception err2)
-                {
-                    throw err2;
-                }
+                strresult = ex.Message.ToString();
             }
             finally
             {
