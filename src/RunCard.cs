@@ -2535,13 +2535,13 @@ namespace AutoRunCard
                 }
                 if (strResult == "True")
                 {
-                    strResult = get_AltavelWoInfo(cmdMain, strWO, out strPN, out strYear, out strWeek, out strDay, out strCust_PN, out strDate, out strFix1);
+                    strResult = get_puhiWoInfo(cmdMain, strWO, out strPN, out strYear, out strWeek, out strDay, out strCust_PN, out strDate, out strFix1);
                 }
                 if (strResult == "True")
                 {
                     try
                     {
-                        strCode = get_AltavelBeginCode(cmdMain, strPN, strYear, strWeek, strDay, strCountryCode, out iEnd_decimal, out strSegment001);
+                        strCode = get_puhiBeginCode(cmdMain, strPN, strYear, strWeek, strDay, strCountryCode, out iEnd_decimal, out strSegment001);
                         if (strCode.Length == 12)
                         {
                             strResult = "True";
@@ -2558,7 +2558,7 @@ namespace AutoRunCard
                 }
                 if (strResult == "True")
                 {
-                    strResult = BARCODE_WO_INFO_insertAltavel(cmdMain, strWO, strPN, strCode, strCode, "AE", 1, iEnd_decimal, strSegment001);
+                    strResult = BARCODE_WO_INFO_insertPuhi(cmdMain, strWO, strPN, strCode, strCode, "AE", 1, iEnd_decimal, strSegment001);
                 }
             }
             catch (Exception ex)
@@ -2591,10 +2591,10 @@ namespace AutoRunCard
             return strResult;
         }
 
-        private string BARCODE_WO_INFO_insertAltavel(OracleCommand cmdora, string strwo, string strpn, string strbrange, string strerange, string strname, int iqty, int iend_decimal, string strsegment01)
+        private string BARCODE_WO_INFO_insertPuhi(OracleCommand cmdora, string strwo, string strpn, string strbrange, string strerange, string strname, int iqty, int iend_decimal, string strsegment01)
         {
             string strResult = "False";
-            // The stored PN is fixed so the weekly maximum lookup in get_AltavelBeginDecimal
+            // The stored PN is fixed so the weekly maximum lookup in get_puhiBeginDecimal
             // finds these rows.
             strpn = "Altavel";//针对蒲慧产线
             //序列查詢
@@ -2623,7 +2623,7 @@ namespace AutoRunCard
             return strResult;
         }
         //获得工单信息
-        public string get_AltavelWoInfo(OracleCommand cmdora, string strWO, out string strPN, out string strYear, out string strWeek, out string strDay, out string strCust_PN, out string strDate, out string strFix1)
+        public string get_puhiWoInfo(OracleCommand cmdora, string strWO, out string strPN, out string strYear, out string strWeek, out string strDay, out string strCust_PN, out string strDate, out string strFix1)
         {
             string strResult = "False,获得工单失败";
             strPN = "";
@@ -2664,7 +2664,7 @@ namespace AutoRunCard
             return strResult;
         }
         //控制数据库脚本
-        public int get_AltavelBeginDecimal(OracleCommand cmdora, string strPN, string strWeek)
+        public int get_puhiBeginDecimal(OracleCommand cmdora, string strPN, string strWeek)
         {
             string strResult = "";
             // The part number argument is overridden so every line of this customer shares one
@@ -2712,7 +2712,7 @@ namespace AutoRunCard
             return iRet;
         }
         //获得起始码
-        public string get_AltavelBeginCode(OracleCommand cmdora, string strPN, string year, string strWeek, string strDay, string strCountryCode, out int iend_decimal, out string str_weekValue)
+        public string get_puhiBeginCode(OracleCommand cmdora, string strPN, string year, string strWeek, string strDay, string strCountryCode, out int iend_decimal, out string str_weekValue)
         {
             string strResult = "";
             int iBeginDecimal = 0;
@@ -2720,7 +2720,7 @@ namespace AutoRunCard
             string strDiJi = "";
             str_weekValue = "";
             str_weekValue = strWeek;
-            iBeginDecimal = get_AltavelBeginDecimal(cmdora, strPN, strWeek);
+            iBeginDecimal = get_puhiBeginDecimal(cmdora, strPN, strWeek);
             if (iBeginDecimal == 1100000)
             {
                 strResult = "本周流水碼已經用完!";
@@ -2735,12 +2735,12 @@ namespace AutoRunCard
             {
                 strTenResult = "0" + strTenResult;
             }
-            strDiJi = get_AltavelCheckCode(strTenResult);
+            strDiJi = get_puhiCheckCode(strTenResult);
 
             strResult = strTenResult + strDiJi + year + strWeek + strCountryCode;//蒲慧特殊
             return strResult;
         }
-        public string get_AltavelCheckCode(string strCode)
+        public string get_puhiCheckCode(string strCode)
         {
             string strResult = "";
             int iSum = 0;
@@ -3293,13 +3293,13 @@ namespace AutoRunCard
                 }
                 if (strResult == "True")
                 {
-                    strResult = get_SolvimexPjbWoInfo(cmdMain, strWO, out strVer, out strPN, out strYear, out strMonth, out strDay, out strCust_PN, out strDate, out strPrefix, out strSuffix, out strWeekOfYear);
+                    strResult = get_ToshibaPjbWoInfo(cmdMain, strWO, out strVer, out strPN, out strYear, out strMonth, out strDay, out strCust_PN, out strDate, out strPrefix, out strSuffix, out strWeekOfYear);
                 }
                 if (strResult == "True")
                 {
                     try
                     {
-                        strSegment001 = get_SolvimexPjbBeginCode(cmdMain, strPN, strPrefix, strSuffix, out iEnd_decimal, out strWeek);
+                        strSegment001 = get_ToshibaPjbBeginCode(cmdMain, strPN, strPrefix, strSuffix, out iEnd_decimal, out strWeek);
                         if (strSegment001.Length == 12)
                         {
                             strResult = "True";
@@ -3316,7 +3316,7 @@ namespace AutoRunCard
                 }
                 if (strResult == "True")
                 {
-                    strResult = BARCODE_WO_INFO_insertSolvimexPjb(cmdMain, strWO, strPN, strSegment001, strSegment001, "AE", 1, iEnd_decimal, strWeek);
+                    strResult = BARCODE_WO_INFO_insertToshibaPjb(cmdMain, strWO, strPN, strSegment001, strSegment001, "AE", 1, iEnd_decimal, strWeek);
                 }
             }
             catch (Exception ex)
@@ -3350,7 +3350,7 @@ namespace AutoRunCard
         }
 
 
-        private string get_SolvimexPjbYearCode(int iyear)
+        private string get_ToshibaPjbYearCode(int iyear)
         {
             string strResult = "";
             switch (iyear)
@@ -3412,7 +3412,7 @@ namespace AutoRunCard
             }
             return strResult;
         }
-        private string get_SolvimexPjbMonthCode(int iMonth)
+        private string get_ToshibaPjbMonthCode(int iMonth)
         {
             string strResult = "";
             switch (iMonth)
@@ -3459,7 +3459,7 @@ namespace AutoRunCard
             }
             return strResult;
         }
-        private string get_SolvimexPjbDayCode(int iDay)
+        private string get_ToshibaPjbDayCode(int iDay)
         {
             string strResult = "";
             strResult = iDay.ToString();
@@ -3484,7 +3484,7 @@ namespace AutoRunCard
         /// <param name="strSuffix"></param>
         /// <param name="strWeek"></param>
         /// <returns></returns>
-        public string get_SolvimexPjbWoInfo(OracleCommand cmdora, string strWO, out string strVer, out string strPN, out string strYear, out string strMonth, out string strDay, out string strCust_PN, out string strDate, out string strPrefix, out string strSuffix, out string strWeek)
+        public string get_ToshibaPjbWoInfo(OracleCommand cmdora, string strWO, out string strVer, out string strPN, out string strYear, out string strMonth, out string strDay, out string strCust_PN, out string strDate, out string strPrefix, out string strSuffix, out string strWeek)
         {
             string strResult = "False,获得工单失败";
             int iMonth = 100;//月不可能大于100
@@ -3534,7 +3534,7 @@ namespace AutoRunCard
 
                     // Year letters are fixed for 2014 to 2030; other years yield "Error" and the
                     // four-character prefix check then fails.
-                    strPrefix = get_SolvimexPjbYearCode(int.Parse(strYear)) + get_SolvimexPjbMonthCode(iMonth) + get_SolvimexPjbDayCode(iDay);
+                    strPrefix = get_ToshibaPjbYearCode(int.Parse(strYear)) + get_ToshibaPjbMonthCode(iMonth) + get_ToshibaPjbDayCode(iDay);
                     strSuffix = strFix1 + strFix2 + strFix3;
 
                     if (strPrefix.Trim().Length != 4)
@@ -3571,14 +3571,14 @@ namespace AutoRunCard
         /// <param name="iend_decimal"></param>
         /// <param name="strSegment01"></param>
         /// <returns></returns>
-        public string get_SolvimexPjbBeginCode(OracleCommand cmdora, string strPN, string strPrefix, string strSuffix, out int iend_decimal, out string strSegment01)
+        public string get_ToshibaPjbBeginCode(OracleCommand cmdora, string strPN, string strPrefix, string strSuffix, out int iend_decimal, out string strSegment01)
         {
             string strResult = "";
             int iBeginDecimal = 0;
             string strTenResult = "";
             strSegment01 = strPrefix;
-            iBeginDecimal = get_SolvimexPjbBeginDecimal(cmdora, strPN, strSegment01);
-            // 99999 is treated as exhausted although get_SolvimexPjbBeginDecimal only caps above
+            iBeginDecimal = get_ToshibaPjbBeginDecimal(cmdora, strPN, strSegment01);
+            // 99999 is treated as exhausted although get_ToshibaPjbBeginDecimal only caps above
             // 1048576, so counters between 99999 and that cap produce codes longer than 12
             // characters and fail the length check.
             if (iBeginDecimal == 99999)
@@ -3608,7 +3608,7 @@ namespace AutoRunCard
         /// <param name="strPN"></param>
         /// <param name="strWeek"></param>
         /// <returns></returns>
-        public int get_SolvimexPjbBeginDecimal(OracleCommand cmdora, string strPN, string strWeek)
+        public int get_ToshibaPjbBeginDecimal(OracleCommand cmdora, string strPN, string strWeek)
         {
             int iRet;
             string strResult = "";
@@ -3689,7 +3689,7 @@ namespace AutoRunCard
         /// <param name="iend_decimal"></param>
         /// <param name="strsegment01"></param>
         /// <returns></returns>
-        private string BARCODE_WO_INFO_insertSolvimexPjb(OracleCommand cmdora, string strwo, string strpn, string strbrange, string strerange, string strname, int iqty, int iend_decimal, string strsegment01)
+        private string BARCODE_WO_INFO_insertToshibaPjb(OracleCommand cmdora, string strwo, string strpn, string strbrange, string strerange, string strname, int iqty, int iend_decimal, string strsegment01)
         {
             string strResult = "False";
             //序列查詢
@@ -3717,7 +3717,7 @@ namespace AutoRunCard
             }
             return strResult;
         }
-        //Torlato
+        //Wistron
         public string get_WistronPPID(string strSubLine, int isite, string strWO, out string strDate)
         {
             string strResult = "";
@@ -3765,13 +3765,13 @@ namespace AutoRunCard
                 }
                 if (strResult == "True")
                 {
-                    strResult = get_TorlatoWoInfo(cmdMain, strWO, out strVer, out strPN, out strYear, out strMonth, out strWeek, out strDay, out strCust_PN, out strDate, out strPrefix, out strSuffix, out strSegment001);
+                    strResult = get_WistronWoInfo(cmdMain, strWO, out strVer, out strPN, out strYear, out strMonth, out strWeek, out strDay, out strCust_PN, out strDate, out strPrefix, out strSuffix, out strSegment001);
                 }
                 if (strResult == "True")
                 {
                     try
                     {
-                        strCode = get_TorlatoBeginCode(cmdMain, strPN, strPrefix, strSuffix, out iEnd_decimal, strSegment001);
+                        strCode = get_WistronBeginCode(cmdMain, strPN, strPrefix, strSuffix, out iEnd_decimal, strSegment001);
                         if (strCode.Length == 24)
                         {
                             strResult = "True";
@@ -3788,7 +3788,7 @@ namespace AutoRunCard
                 }
                 if (strResult == "True")
                 {
-                    strResult = BARCODE_WO_INFO_insertTorlato(cmdMain, strWO, strPN, strCode, strCode, "AE", 1, iEnd_decimal, strSegment001);
+                    strResult = BARCODE_WO_INFO_insertWistron(cmdMain, strWO, strPN, strCode, strCode, "AE", 1, iEnd_decimal, strSegment001);
                 }
             }
             catch (Exception ex)
@@ -3821,14 +3821,14 @@ namespace AutoRunCard
             return strResult;
         }
 
-        private string get_TorlatoYearCode(int iyear)
+        private string get_WistronYearCode(int iyear)
         {
             string strResult = "";
             strResult = iyear.ToString().Substring(3, 1);
             return strResult;
         }
         /// <summary>
-        /// 获得工单信息 torlato
+        /// 获得工单信息 wistron
         /// </summary>
         /// <param name="cmdora"></param>
         /// <param name="strWO"></param>
@@ -3844,7 +3844,7 @@ namespace AutoRunCard
         /// <param name="strSuffix"></param>
         /// <param name="strSegment01"></param>
         /// <returns></returns>
-        public string get_TorlatoWoInfo(OracleCommand cmdora, string strWO, out string strVer, out string strPN, out string strYear, out string strMonth, out string strWeek, out string strDay, out string strCust_PN, out string strDate, out string strPrefix, out string strSuffix, out string strSegment01)
+        public string get_WistronWoInfo(OracleCommand cmdora, string strWO, out string strVer, out string strPN, out string strYear, out string strMonth, out string strWeek, out string strDay, out string strCust_PN, out string strDate, out string strPrefix, out string strSuffix, out string strSegment01)
         {
             string strResult = "False,获得工单失败";
             int iMonth = 100;//月不可能大于100
@@ -3928,7 +3928,7 @@ namespace AutoRunCard
         }
 
         /// <summary>
-        /// 获取新起始码 torlato 
+        /// 获取新起始码 wistron 
         /// </summary>
         /// <param name="cmdora"></param>
         /// <param name="strPN"></param>
@@ -3937,12 +3937,12 @@ namespace AutoRunCard
         /// <param name="iend_decimal"></param>
         /// <param name="strSegment01"></param>
         /// <returns></returns>
-        public string get_TorlatoBeginCode(OracleCommand cmdora, string strPN, string strPrefix, string strSuffix, out int iend_decimal, string strSegment01)
+        public string get_WistronBeginCode(OracleCommand cmdora, string strPN, string strPrefix, string strSuffix, out int iend_decimal, string strSegment01)
         {
             string strResult = "";
             int iBeginDecimal = 0;
             string strTenResult = "";
-            iBeginDecimal = get_TorlatoBeginDecimal(cmdora, strPN, strSegment01);
+            iBeginDecimal = get_WistronBeginDecimal(cmdora, strPN, strSegment01);
             if (iBeginDecimal == 65537)
             {
                 strResult = "本周流水碼已經用完!";
@@ -3952,21 +3952,21 @@ namespace AutoRunCard
             iend_decimal = iBeginDecimal;
             // Prefix 16 + four hex digits + four-character suffix gives the 24 characters the
             // caller requires.
-            strTenResult = DecimalTo16_torlato(iBeginDecimal, 4);
+            strTenResult = DecimalTo16_wistron(iBeginDecimal, 4);
             strResult = strPrefix + strTenResult + strSuffix;
             return strResult;
         }
 
 
-        //torlato
+        //wistron
         /// <summary>
-        /// 获取新起始码 torlato,超过上限返回65537
+        /// 获取新起始码 wistron,超过上限返回65537
         /// </summary>
         /// <param name="cmdora"></param>
         /// <param name="strPN"></param>
         /// <param name="strWeek"></param>
         /// <returns></returns>
-        public int get_TorlatoBeginDecimal(OracleCommand cmdora, string strPN, string strWeek)
+        public int get_WistronBeginDecimal(OracleCommand cmdora, string strPN, string strWeek)
         {
             int iRet;
             string strResult = "";
@@ -4017,7 +4017,7 @@ namespace AutoRunCard
         /// <param name="decimal1"></param>
         /// <param name="width"></param>
         /// <returns></returns>
-        private string DecimalTo16_torlato(int decimal1, int width)
+        private string DecimalTo16_wistron(int decimal1, int width)
         {
             string ret = "";
             // 字符可用16个
@@ -4050,7 +4050,7 @@ namespace AutoRunCard
         /// <param name="iend_decimal"></param>
         /// <param name="strsegment01"></param>
         /// <returns></returns>
-        private string BARCODE_WO_INFO_insertTorlato(OracleCommand cmdora, string strwo, string strpn, string strbrange, string strerange, string strname, int iqty, int iend_decimal, string strsegment01)
+        private string BARCODE_WO_INFO_insertWistron(OracleCommand cmdora, string strwo, string strpn, string strbrange, string strerange, string strname, int iqty, int iend_decimal, string strsegment01)
         {
             string strResult = "False";
             //序列查詢
