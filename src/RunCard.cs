@@ -601,7 +601,7 @@ namespace AutoRunCard
                 if (bIsCheck)
                 {
                     //是否是采集數據
-                    if (dbUcl == double.Parse("9999"))
+                    if (dbUcl == 9999)
                     {
                         if (i == 0)
                         {
@@ -2697,11 +2697,11 @@ namespace AutoRunCard
             int iRet;
             if (strResult.Length == 0)
             {
-                iRet = ((1));
+                iRet = (1);
             }
             else
             {
-                iRet = ((System.Convert.ToInt32(strResult) + 1));
+                iRet = (System.Convert.ToInt32(strResult) + 1);
             }
             // Six decimal digits allow up to 999999; beyond that the sentinel 1100000 signals the
             // week's numbers are exhausted.
@@ -4200,9 +4200,7 @@ namespace AutoRunCard
                             strreturn = strreturn + "^" + sSN;
                         }
                     }
-                    string strReturn1 = strreturn;
-                    string[] strSplitsn1 = strReturn1.Split('^');
-                    arraysn = strSplitsn1;
+                    arraysn = strreturn.Split('^');
                 }
                 finally
                 {
@@ -4572,11 +4570,11 @@ namespace AutoRunCard
             }
             if (strResult.Length == 0)
             {
-                iRet = ((1));
+                iRet = (1);
             }
             else
             {
-                iRet = ((System.Convert.ToInt32(strResult) + 1));
+                iRet = (System.Convert.ToInt32(strResult) + 1);
             }
             // 46655 is 36^3 - 1, the largest three-digit base-36 value; beyond it 0 signals
             // exhaustion to get_DellBeginCode.
@@ -5491,7 +5489,7 @@ namespace AutoRunCard
                 {
                     while (dr.Read())
                     {
-                        strdate = dr.GetString(dr.GetOrdinal("temp")).ToString();
+                        strdate = dr.GetString(dr.GetOrdinal("temp"));
                         strresult = "True";
                     }
                 }
